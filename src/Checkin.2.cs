@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using Newtonsoft.Json.Linq;
+using Microsoft.CSharp.RuntimeBinder;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
+
+namespace HydraDownloader
+{
+    class Checkin
+    {
+        public string CheckInExecution(string url)
+        {
+            string ret = string.Empty;
+            try{
+                LogRecord.LogRec("CheckInExecution, starting checkin with " + url);
+                if (!File.Exists(Globalization.ClientStatus))
+                {
+                    LogRecord.LogRec("No Clientstatus.json found within " + Globalization.ClientStatus);
+                    Create_Client_Json();
+                }
+                WebHandle webHandle = new WebHandle();
+                ret = webHandle.WebRequestStartPostFile(url, Globalization.ClientStatus);
+
+            }catch (Exception e)
+            {
+                LogRecord.LogRec("CheckInExecution failed with " + e);
+                return null;
+            }
+            return ret;
+        }
+
+        private void Create_Client_Json()
+        {
+            try{
+            JObject clients = new JObject(
+                                new JProperty("client", new JObject()),
+                                new JProperty("sync",
+                                    new JObject(
+                                        new JProperty("status",
+                                            new JObject(
+                                                new JProperty("framework", new JObject(
+                                                    new JProperty("version", ""),
+                                                            new JProperty("filelist", new JArray())
+                                                            )),
+                                                new JProperty("phonedll", new JObject(
+                                                    new JProperty("filelist", new JArray()),
+                                                    new JProperty("deletelist", new JArray()))),
+                                                new JProperty("driver", new JObject(
+                                                    new JProperty("filelist", new JArray()),
+                                                    new JProperty("deletelist", new JArray()))),
+                                                new JProperty("prl", new JObject(
+                                                    new JProperty("filelist", new JArray()),
+                                                    new JProperty("deletelist", new JArray()))),
+                                                new JProperty("phonetips", new JObject(
+                                                    new JProperty("filelist", new JArray()),
+                                                    new JProperty("deletelist", new JArray()))),
+                                                new JProperty("firmware", new JObject(
+                                                    new JProperty("filelist", new JArray()))
+                                                    ))))));
+
+            using (StreamWriter file = new StreamWriter(Globalization.ClientStatus, false))
+            {
+                file.WriteLine(clients.ToString());
+                file.Close();
+            }
+            }catch(Exception e)
+            {
+                LogRecord.LogRec("CheckInExecution failed with " + e);
+            }
+        }
+    }
+}

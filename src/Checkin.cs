@@ -1,0 +1,47 @@
+using Microsoft.Win32;
+using System;
+using System.Management;
+
+
+
+namespace HydraDownloader
+{
+	class Checkin
+	{
+		Globalization gb = new Globalization();
+
+		
+		public string CheckInExecution(String URL)
+		{
+			string responedata = string.Empty;
+			try
+			{
+				
+				WebHandle wb = new WebHandle();
+				LogRecord.LogRec("UpdateClient.exe version is: " + Globalization.CurrentVersion);
+				LogRecord.LogRec("CheckInExecution, starting check in" +"\n");
+
+				responedata = wb.WebRequestStartPostFile(URL, Globalization.ClientStatus);
+				if (string.IsNullOrEmpty(responedata))
+				{
+					LogRecord.LogRec("In CheckInExecution, Response.GetResponseStream()] is null ");
+					LogRecord.LogRec("In CheckInExecution, check in encounter error,check in failed!");
+					return null;
+				}
+					
+			}
+			catch (Exception e)
+			{
+				LogRecord.LogRec("In CheckInExecution, check in encounter exception" + e);
+				return null;
+			}
+			return responedata;
+		}
+		
+
+
+     
+
+
+	}
+}
