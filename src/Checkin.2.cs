@@ -7,29 +7,8 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace HydraDownloader
 {
-    class Checkin
+    partial class Checkin
     {
-        public string CheckInExecution(string url)
-        {
-            string ret = string.Empty;
-            try{
-                LogRecord.LogRec("CheckInExecution, starting checkin with " + url);
-                if (!File.Exists(Globalization.ClientStatus))
-                {
-                    LogRecord.LogRec("No Clientstatus.json found within " + Globalization.ClientStatus);
-                    Create_Client_Json();
-                }
-                WebHandle webHandle = new WebHandle();
-                ret = webHandle.WebRequestStartPostFile(url, Globalization.ClientStatus);
-
-            }catch (Exception e)
-            {
-                LogRecord.LogRec("CheckInExecution failed with " + e);
-                return null;
-            }
-            return ret;
-        }
-
         private void Create_Client_Json()
         {
             try{

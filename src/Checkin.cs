@@ -6,9 +6,8 @@ using System.Management;
 
 namespace HydraDownloader
 {
-	class Checkin
+	partial class Checkin
 	{
-		Globalization gb = new Globalization();
 
 		
 		public string CheckInExecution(String URL)
@@ -20,6 +19,11 @@ namespace HydraDownloader
 				WebHandle wb = new WebHandle();
 				LogRecord.LogRec("UpdateClient.exe version is: " + Globalization.CurrentVersion);
 				LogRecord.LogRec("CheckInExecution, starting check in" +"\n");
+				if (!System.IO.File.Exists(Globalization.ClientStatus))
+				{
+					LogRecord.LogRec("No Clientstatus.json found within " + Globalization.ClientStatus);
+					Create_Client_Json();
+				}
 
 				responedata = wb.WebRequestStartPostFile(URL, Globalization.ClientStatus);
 				if (string.IsNullOrEmpty(responedata))

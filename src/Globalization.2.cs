@@ -7,7 +7,7 @@ namespace HydraDownloader
     /// <summary>
     /// This is a global variable storage for cross Class parameter pass NOTE:
     /// </summary>
-    static class Globalization
+    static partial class Globalization
     {
         /// <summary>
         /// static string CurrentDirectoy
@@ -401,7 +401,7 @@ namespace HydraDownloader
         /// USAGE:
         /// set/get: the current path of the HydraDownloader.exe
         /// </summary>
-        public static string currentPath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+        public static string currentPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
         /// <summary>
         /// Default settings

@@ -149,7 +149,10 @@ namespace HydraDownloader
 			try
 			{
 				Process parentProcess = (Process)obj;
-				parentProcess.WaitForExit();
+				while (!parentProcess.HasExited)
+				{
+					Thread.Sleep(200);
+				}
 				writeResultINI(Globalization.DownLoadFail);
 				logFileClose("parent process exit");
 				System.Environment.Exit(2);

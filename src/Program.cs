@@ -11,7 +11,7 @@ namespace HydraDownloader
             try
             {
                 //获取当前进程的执行目录
-                string exePath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+                string exePath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
                 //添加DLL文件夹
                 exePath = Path.Combine(exePath, "Newtonsoft.Json.dll");
