@@ -10,7 +10,7 @@ namespace HydraDownloader
         {
             try
             {
-                //获取当前进程的执行目录
+                //获取HydraDownloader.exe所在的目录
                 string exePath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
                 //添加DLL文件夹

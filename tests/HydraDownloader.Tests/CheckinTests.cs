@@ -108,8 +108,8 @@ namespace HydraDownloader.Tests
 
                 Assert.Equal(0, sandbox.Run("clientfile=" + sandbox.At("status.json"), "url=" + sandbox.StartServer(), Caller, "downloadto=" + sandbox.At("dl")));
                 Assert.Equal(wrong, File.ReadAllBytes(sandbox.At("dl/driver/wrong.cab")));
-                Assert.Equal(1, Regex.Matches(sandbox.Output, "Local file is incorrect with authentication, redownload").Count);
-                Assert.Equal(1, Regex.Matches(sandbox.Output, "No need to download because already downloaded").Count);
+                Assert.Single(Regex.Matches(sandbox.Output, "Local file is incorrect with authentication, redownload"));
+                Assert.Single(Regex.Matches(sandbox.Output, "No need to download because already downloaded"));
             }
         }
 
