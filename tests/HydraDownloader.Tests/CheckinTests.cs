@@ -7,8 +7,6 @@ namespace HydraDownloader.Tests
     // Check-in against the stand-in server and the download of what it answers, run as the README does.
     public class CheckinTests
     {
-        static readonly string Caller = "ppid=" + System.Diagnostics.Process.GetCurrentProcess().Id;
-
         [Fact]
         public void ChecksInAndDownloadsEverySection()
         {
@@ -17,9 +15,8 @@ namespace HydraDownloader.Tests
                 byte[] framework = sandbox.Write("data/framework/fw.bin", Sandbox.Bytes(300000, 1));
                 byte[] driver = sandbox.Write("data/driver/drv.cab", Sandbox.Bytes(5000, 2));
                 sandbox.WriteClientStatus("status.json", "driver");
-                string url = sandbox.StartServer();
 
-                Assert.Equal(0, sandbox.Run("clientfile=" + sandbox.At("status.json"), "url=" + url, Caller, "downloadto=" + sandbox.At("dl")));
+                Assert.Equal(0, sandbox.CheckIn("status.json"));
                 Assert.Equal(framework, File.ReadAllBytes(sandbox.At("dl/framework/fw.bin")));
                 Assert.Equal(driver, File.ReadAllBytes(sandbox.At("dl/driver/drv.cab")));
                 Assert.Contains("\"drv.cab\"", File.ReadAllText(sandbox.At("program/SyncStatus.json")));
@@ -33,7 +30,7 @@ namespace HydraDownloader.Tests
         {
             using (Sandbox sandbox = new Sandbox())
             {
-                Assert.Equal(100, sandbox.Run("clientfile=" + sandbox.At("new.json"), "url=" + sandbox.StartServer(), Caller, "downloadto=" + sandbox.At("dl")));
+                Assert.Equal(100, sandbox.CheckIn("new.json"));
                 string written = File.ReadAllText(sandbox.At("new.json"));
                 Assert.Contains("\"phonetips\"", written);
                 Assert.Contains("starting send the data: " + written.TrimEnd(), sandbox.Output.Replace("\r", ""));
@@ -49,7 +46,7 @@ namespace HydraDownloader.Tests
                 sandbox.Write("data/phonedll/b.dll", Sandbox.Bytes(2000, 2));
                 sandbox.WriteClientStatus("status.json", "phonedll", "a.dll", "b.dll");
 
-                Assert.Equal(100, sandbox.Run("clientfile=" + sandbox.At("status.json"), "url=" + sandbox.StartServer(), Caller, "downloadto=" + sandbox.At("dl")));
+                Assert.Equal(100, sandbox.CheckIn("status.json"));
                 Assert.Contains("status=100", sandbox.Status);
                 Assert.Empty(Directory.GetFiles(sandbox.At("dl"), "*", SearchOption.AllDirectories));
             }
@@ -63,7 +60,7 @@ namespace HydraDownloader.Tests
                 sandbox.Write("data/prl/prl.bin", Sandbox.Bytes(100, 1));
                 string url = sandbox.StartServer();
                 string config = "[other]\nCheckin_Server=wrong\n[Information]\ncheckin_server = " + url + "\n";
-                string[] parameters = { "clientfile=" + sandbox.At("status.json"), Caller, "downloadto=" + sandbox.At("dl") };
+                string[] parameters = { "clientfile=" + sandbox.At("status.json"), Sandbox.Caller, "downloadto=" + sandbox.At("dl") };
 
                 File.WriteAllText(sandbox.At("program/serverconfig.ini"), config);
                 Assert.Equal(0, sandbox.Run(parameters));
@@ -86,12 +83,12 @@ namespace HydraDownloader.Tests
             using (Sandbox sandbox = new Sandbox())
             {
                 File.WriteAllText(sandbox.At("run.log"), "earlier run\n");
-                sandbox.Run("clientfile=" + sandbox.At("status.json"), Caller, "log=" + sandbox.At("run.log"));
+                sandbox.Run("clientfile=" + sandbox.At("status.json"), Sandbox.Caller, "log=" + sandbox.At("run.log"));
                 string log = File.ReadAllText(sandbox.At("run.log"));
                 Assert.StartsWith("earlier run\n", log);
                 Assert.Contains("End with download fail", log);
 
-                sandbox.Run("clientfile=" + sandbox.At("status.json"), Caller, "log=printf");
+                sandbox.Run("clientfile=" + sandbox.At("status.json"), Sandbox.Caller, "log=printf");
                 Assert.Equal(2, Regex.Matches(sandbox.Output, "End with download fail").Count);
             }
         }
@@ -106,7 +103,7 @@ namespace HydraDownloader.Tests
                 sandbox.Write("dl/driver/wrong.cab", Sandbox.Bytes(4000, 3));
                 sandbox.Write("dl/driver/right.cab", right);
 
-                Assert.Equal(0, sandbox.Run("clientfile=" + sandbox.At("status.json"), "url=" + sandbox.StartServer(), Caller, "downloadto=" + sandbox.At("dl")));
+                Assert.Equal(0, sandbox.CheckIn("status.json"));
                 Assert.Equal(wrong, File.ReadAllBytes(sandbox.At("dl/driver/wrong.cab")));
                 Assert.Single(Regex.Matches(sandbox.Output, "Local file is incorrect with authentication, redownload"));
                 Assert.Single(Regex.Matches(sandbox.Output, "No need to download because already downloaded"));
@@ -123,7 +120,7 @@ namespace HydraDownloader.Tests
                 System.Array.Copy(firmware, part, part.Length);
                 sandbox.Write("dl/firmware/fw.img.tmp", part);
 
-                Assert.Equal(0, sandbox.Run("clientfile=" + sandbox.At("status.json"), "url=" + sandbox.StartServer(), Caller, "downloadto=" + sandbox.At("dl")));
+                Assert.Equal(0, sandbox.CheckIn("status.json"));
                 Assert.Contains("size 20000", sandbox.Output);
                 Assert.Equal(firmware, File.ReadAllBytes(sandbox.At("dl/firmware/fw.img")));
             }
@@ -140,7 +137,7 @@ namespace HydraDownloader.Tests
                 sandbox.Write("dl/phonetips/md5.bin.tmp", Sandbox.Bytes(5000, 3));
                 sandbox.Write("dl/phonetips/size.bin.tmp", Sandbox.Bytes(12000, 4));
 
-                Assert.Equal(1, sandbox.Run("clientfile=" + sandbox.At("status.json"), "url=" + sandbox.StartServer(), Caller, "downloadto=" + sandbox.At("dl")));
+                Assert.Equal(1, sandbox.CheckIn("status.json"));
                 Assert.Contains("status=0", sandbox.Status);
                 Assert.Contains("!!checkMD5 fail", sandbox.Output);
                 Assert.Contains("!!calculate size is different", sandbox.Output);
@@ -156,7 +153,7 @@ namespace HydraDownloader.Tests
                 Directory.CreateDirectory(sandbox.At("data/driver"));
                 sandbox.WriteClientStatus("status.json", "driver", "removed.cab");
 
-                Assert.Equal(0, sandbox.Run("clientfile=" + sandbox.At("status.json"), "url=" + sandbox.StartServer(), Caller, "downloadto=" + sandbox.At("dl")));
+                Assert.Equal(0, sandbox.CheckIn("status.json"));
                 Assert.Contains("There is delete item need to handle", sandbox.Output);
                 Assert.Contains("status=12", sandbox.Status);
             }

@@ -9,8 +9,6 @@ namespace HydraDownloader.Tests
     // Starting the program, its parameters and the programs around it: the caller and HydraCompanySetting.
     public class ProgramTests
     {
-        static readonly string Caller = "ppid=" + Process.GetCurrentProcess().Id;
-
         [Fact]
         public void PrintsUsageForHelpOrWithoutClientFile()
         {
@@ -30,7 +28,7 @@ namespace HydraDownloader.Tests
         {
             using (Sandbox sandbox = new Sandbox("HydraDownloader.exe"))
             {
-                Assert.Equal(1, sandbox.Run("clientfile=" + sandbox.At("status.json"), Caller));
+                Assert.Equal(1, sandbox.Run("clientfile=" + sandbox.At("status.json"), Sandbox.Caller));
                 Assert.Equal(File.ReadAllBytes(Path.Combine(Sandbox.Built, "Newtonsoft.Json.dll")), File.ReadAllBytes(sandbox.At("program/Newtonsoft.Json.dll")));
                 Assert.Contains("Can't find the serverconfig.ini", sandbox.Output);
                 Assert.DoesNotContain("parent process exit", sandbox.Output);
@@ -71,7 +69,7 @@ namespace HydraDownloader.Tests
         {
             using (Sandbox sandbox = new Sandbox())
             {
-                sandbox.Run("clientfile=" + sandbox.At("status.json"), Caller);
+                sandbox.Run("clientfile=" + sandbox.At("status.json"), Sandbox.Caller);
                 Assert.Contains("[HydraCompanySetting] started with: -reportonly", sandbox.Output);
                 Assert.DoesNotContain("call hydra companysetting exception", sandbox.Output);
             }

@@ -14,6 +14,7 @@ namespace HydraDownloader.Tests
     class Sandbox : IDisposable
     {
         public static readonly string Built = AppDomain.CurrentDomain.BaseDirectory;
+        public static readonly string Caller = "ppid=" + Process.GetCurrentProcess().Id;
         public readonly string Root = Path.Combine(Path.GetTempPath(), "hydra" + Path.GetRandomFileName().Replace(".", ""));
         public string Output;
         public int ProcessId;
@@ -64,8 +65,11 @@ namespace HydraDownloader.Tests
         // A client status that lists, under section, each named file of data/<section> with its checksum.
         public void WriteClientStatus(string relative, string section, params string[] listed)
         {
-            string[] items = Array.ConvertAll(listed, name => string.Format("{{\"readableid\":\"{0}\",\"checksum\":\"{1}\"}}",
-                name, File.Exists(At("data/" + section + "/" + name)) ? MD5Hex(File.ReadAllBytes(At("data/" + section + "/" + name))) : "0"));
+            string[] items = Array.ConvertAll(listed, name =>
+            {
+                string file = At("data/" + section + "/" + name);
+                return string.Format("{{\"readableid\":\"{0}\",\"checksum\":\"{1}\"}}", name, File.Exists(file) ? MD5Hex(File.ReadAllBytes(file)) : "0");
+            });
             string json = "{\"client\":{},\"sync\":{\"status\":{\"" + section + "\":{\"filelist\":[" + string.Join(",", items) + "],\"deletelist\":[]}}}}";
             File.WriteAllText(At(relative), json);
         }
@@ -118,6 +122,12 @@ namespace HydraDownloader.Tests
                 Output = output.Result + errors.Result;
                 return process.ExitCode;
             }
+        }
+
+        // Checks in with clientFile against the stand-in server started on data/, downloading to dl/.
+        public int CheckIn(string clientFile)
+        {
+            return Run("clientfile=" + At(clientFile), "url=" + StartServer(), Caller, "downloadto=" + At("dl"));
         }
 
         public void Dispose()
