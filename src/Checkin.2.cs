@@ -45,7 +45,7 @@ namespace HydraDownloader
             }
             }catch(Exception e)
             {
-                LogRecord.LogRec("CheckInExecution failed with " + e);
+                LogRecord.LogRec("Create_Client_Json failed with " + e);
             }
         }
     }

@@ -13,7 +13,7 @@ namespace HydraDownloader
         {
 
             string oldfilepath = SourcePath;
-            string newfilepath = DestinationPath;
+            string newfilepath = DestinationPath.TrimEnd('\\', '/') + "\\";
             string newfilename = new_filename;
             make_path_exist(DestinationPath, false);
             bool success_or_not = false;
@@ -23,14 +23,14 @@ namespace HydraDownloader
             {
                 if (!File.Exists(oldfilepath))
                     LogRecord.LogRec("In FileHandle.FileMove(), there's no source file.");
-                if (File.Exists(newfilepath + newfilename))//kill the dest file if exits
-                {
-                    LogRecord.LogRec("In FileHandle.FileMove(), Delete destination file in order to move the source file to destination.");
-                    System.IO.File.Delete(newfilepath + newfilename);
-                }
-
                 LogRecord.LogRec("In FileHandle.FileMove(), " + oldfilepath + " is now preparing to move to " + newfilepath + newfilename);
-                System.IO.File.Move(oldfilepath, newfilepath + "\\" + newfilename);
+                if (File.Exists(newfilepath + newfilename))//replace the dest file if exits
+                {
+                    LogRecord.LogRec("In FileHandle.FileMove(), Replace destination file with the source file.");
+                    System.IO.File.Replace(oldfilepath, newfilepath + newfilename, null);
+                }
+                else
+                    System.IO.File.Move(oldfilepath, newfilepath + newfilename);
 
                 if (File.Exists(oldfilepath) & File.Exists(newfilepath + newfilename))
                 {
@@ -71,12 +71,12 @@ namespace HydraDownloader
             bool success_or_not = false;
             try
             {
-                if (File.Exists(newfilepath))//kill the dest file if exits
+                if (File.Exists(newfilepath))//replace the dest file if exits
                 {
-                    System.IO.File.Delete(newfilepath);
+                    System.IO.File.Replace(oldfilepath, newfilepath, null);
                 }
-
-                System.IO.File.Move(oldfilepath, newfilepath);
+                else
+                    System.IO.File.Move(oldfilepath, newfilepath);
 
                 if (File.Exists(oldfilepath) & File.Exists(newfilepath))
                 {
@@ -111,7 +111,7 @@ namespace HydraDownloader
             string path2_forExistChecking;
             int checking_point = 0;
             checking_point = newfilepath.LastIndexOf(@"\");
-            path2_forExistChecking = newfilepath.Substring(0, checking_point);
+            path2_forExistChecking = newfilepath.Substring(0, Math.Max(checking_point, 0));
             LogRecord.LogRec("In FileHandle.FileCopy(), path2 dirctory is : " + path2_forExistChecking);
 
             bool success_or_not = false;
@@ -279,7 +279,7 @@ namespace HydraDownloader
 
         }
 
-        public int GetFileVersion(string InputFile)
+        public long GetFileVersion(string InputFile)
         {
             LogRecord.LogRec("In GetFileVersion, get version " + InputFile);
             try
@@ -287,10 +287,11 @@ namespace HydraDownloader
                 string FileVersion = string.Empty;
                 FileVersionInfo InfoResult = FileVersionInfo.GetVersionInfo(InputFile);
                 FileVersion = InfoResult.FileVersion;
-                FileVersion = FileVersion.Replace(".", "");
+                //each part of a file version is 16 bits: keep them in order, one above the other
+                long x = ((long)InfoResult.FileMajorPart << 48) | ((long)InfoResult.FileMinorPart << 32) | ((long)InfoResult.FileBuildPart << 16) | (long)InfoResult.FilePrivatePart;
                 bool check_result = false;
 
-                check_result = int.TryParse(FileVersion, out int x);
+                check_result = !string.IsNullOrEmpty(FileVersion);
 
 
                 if (check_result)

@@ -394,7 +394,7 @@ namespace HydraDownloader
         //Update settings
         public static bool bHasUpdate = false;
         public static string url = String.Empty;
-        public static string updateIni = Path.Combine(Environment.GetEnvironmentVariable("APSTHOME"), "FDAutoUpdate.ini");
+        public static string updateIni = Path.Combine(Environment.GetEnvironmentVariable("APSTHOME") ?? AppDomain.CurrentDomain.BaseDirectory, "FDAutoUpdate.ini");
 
 
         /// <summary>
@@ -410,7 +410,7 @@ namespace HydraDownloader
         {
             Env_Current_Directory = currentPath;
             CurrentDownloadDirectoy = Env_Current_Directory + "\\DownloadTemp";
-            LogLocation = Env_Current_Directory + "\\HydraDownloader_" + DateTime.Now.ToString("yyyy/MM/dd hh:mm") + ".txt";
+            LogLocation = Env_Current_Directory + "\\HydraDownloader_" + DateTime.Now.ToString("yyyy-MM-dd hh-mm") + ".txt";
             SyncStatusJson = Env_Current_Directory + "\\SyncStatus.json";
             serverSyncStatusJson = Env_Current_Directory + "\\serverSyncStatus.json";
             Serverconfig = Env_Current_Directory + "\\serverconfig.ini";

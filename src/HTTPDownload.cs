@@ -64,7 +64,7 @@ namespace HydraDownloader
                 LogRecord.LogRec(string.Format("downloadFromHTTP, Downloading {0} from HTTP, size={1}", path, mFileSize));
 
                 if (url.ToLower().StartsWith("https")) {
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 }
 
 
@@ -93,21 +93,29 @@ namespace HydraDownloader
                         request.Headers["Authorization"] = "Basic " + svcCredentials;
                     }
 
-                    stream = request.GetResponse().GetResponseStream();
-
-                    int BufferSize = 2048;
-                    byte[] buff = new byte[BufferSize];
-                    int size2 = stream.Read(buff, 0, BufferSize);
-                    mSizeRead += size2;
-
-                    while (size2 > 0) 
+                    HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                    if (response.StatusCode != HttpStatusCode.PartialContent)
                     {
-                         
-                        writeFile.Write(buff, 0, size2);
-                        size2 = stream.Read(buff, 0, BufferSize);
+                        writeFile.Close();
+                        writeFile = new FileStream(local_FileName + ".tmp", System.IO.FileMode.Create);
+                        mSizeRead = 0;
+                    }
+                    using (stream = response.GetResponseStream())
+                    {
+                        int BufferSize = 2048;
+                        byte[] buff = new byte[BufferSize];
+                        int size2 = stream.Read(buff, 0, BufferSize);
                         mSizeRead += size2;
-                    } 
-                    stream.Close();
+
+                        while (size2 > 0) 
+                        {
+                         
+                            writeFile.Write(buff, 0, size2);
+                            size2 = stream.Read(buff, 0, BufferSize);
+                            mSizeRead += size2;
+                        } 
+                        stream.Close();
+                    }
                 }
 
                 writeFile.Flush();
@@ -123,7 +131,11 @@ namespace HydraDownloader
                 LogRecord.LogRec("<< File checksum success.");
 
                 FileHandle move_profile = new FileHandle();
-                move_profile.FileMove(local_FileName + ".tmp", local_FileName);
+                if (!move_profile.FileMove(local_FileName + ".tmp", local_FileName))
+                {
+                    LogRecord.LogRec("<< rename download temp file fail");
+                    return -1;
+                }
                 LogRecord.LogRec("<< Download Complete");
 
 
@@ -214,7 +226,7 @@ namespace HydraDownloader
 
                 if (url.ToLower().StartsWith("https"))
                 {
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 }
 
 
@@ -241,21 +253,29 @@ namespace HydraDownloader
                 if (mSizeRead < mFileSize)
                 {
                     Stream stream;
-                    stream = request.GetResponse().GetResponseStream();
-
-                    int BufferSize = 2048;
-                    byte[] buff = new byte[BufferSize];
-                    int size2 = stream.Read(buff, 0, BufferSize);
-                    mSizeRead += size2;
-
-                    while (size2 > 0)
+                    HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                    if (response.StatusCode != HttpStatusCode.PartialContent)
                     {
-
-                        writeFile.Write(buff, 0, size2);
-                        size2 = stream.Read(buff, 0, BufferSize);
-                        mSizeRead += size2;
+                        writeFile.Close();
+                        writeFile = new FileStream(file_name, System.IO.FileMode.Create);
+                        mSizeRead = 0;
                     }
-                    stream.Close();
+                    using (stream = response.GetResponseStream())
+                    {
+                        int BufferSize = 2048;
+                        byte[] buff = new byte[BufferSize];
+                        int size2 = stream.Read(buff, 0, BufferSize);
+                        mSizeRead += size2;
+
+                        while (size2 > 0)
+                        {
+
+                            writeFile.Write(buff, 0, size2);
+                            size2 = stream.Read(buff, 0, BufferSize);
+                            mSizeRead += size2;
+                        }
+                        stream.Close();
+                    }
                 }
 
                 writeFile.Flush();

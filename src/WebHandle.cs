@@ -45,8 +45,8 @@ namespace HydraDownloader
 
 				request.Method = "POST";
 
-                FilePath = FilePath.Remove(0, 2);
-                username = "\"pkgname\":\"" + FilePath + "\"";
+                string pkgname = FilePath.Remove(0, 2);
+                username = "\"pkgname\":" + JsonConvert.ToString(pkgname);
 				operatorid = "\"operatorid\":\"1\"";
 				
 				
@@ -56,18 +56,20 @@ namespace HydraDownloader
 
 				
 				// Create POST data and convert it to a byte array.
-				byte[] byteArray = Encoding.ASCII.GetBytes(postDataWithJson);
+				byte[] byteArray = Encoding.UTF8.GetBytes(postDataWithJson);
 
 				// Set the content length of the string being posted.
 				request.ContentLength = byteArray.Length;
 
 				LogRecord.LogRec("In task_id_get:task_id_get, starting send the data.");
 
-				Stream dataStream = request.GetRequestStream();
-				// Write the data to the request stream.
-				dataStream.Write(byteArray, 0, byteArray.Length);
-				// Close the Stream object.
-				dataStream.Close();
+				using (Stream dataStream = request.GetRequestStream())
+				{
+					// Write the data to the request stream.
+					dataStream.Write(byteArray, 0, byteArray.Length);
+					// Close the Stream object.
+					dataStream.Close();
+				}
 
 				LogRecord.LogRec("In task_id_get:task_id_get, post stream is done");
 
@@ -109,35 +111,37 @@ namespace HydraDownloader
             
 				  HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URI + FilePath + "/status/");
 
-				  HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-
-				  string tmp_FilePath = String.Empty;
-
-				  // Get to the stream.
-				  Stream respStream = response.GetResponseStream();
-				  // Create a byte array to hold the downloaded bytes, 8K.
-				  byte[] RecvBytes = new Byte[8192];
-				  string strTest = null;
-            
-				  Int32 Len = 0;
-
-				  do
+				  using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
 				  {
-					  // Read from response stream directly.
-					  Len = respStream.Read(RecvBytes, 0, RecvBytes.Length);
-					  
-					  if (Len != 0)
+
+					  string tmp_FilePath = String.Empty;
+
+					  // Get to the stream.
+					  Stream respStream = response.GetResponseStream();
+					  // Create a byte array to hold the downloaded bytes, 8K.
+					  byte[] RecvBytes = new Byte[8192];
+					  string strTest = null;
+            
+					  Int32 Len = 0;
+
+					  do
 					  {
-					  // Convert the byte array to a string of text.
-					  strTest = Encoding.ASCII.GetString(RecvBytes, 0, Len);
+						  // Read from response stream directly.
+						  Len = respStream.Read(RecvBytes, 0, RecvBytes.Length);
+					  
+						  if (Len != 0)
+						  {
+						  // Convert the byte array to a string of text.
+						  strTest = Encoding.ASCII.GetString(RecvBytes, 0, Len);
 
-					  // Append the string to the end of the receiving queue.
-					  tmp_FilePath = tmp_FilePath + strTest;
+						  // Append the string to the end of the receiving queue.
+						  tmp_FilePath = tmp_FilePath + strTest;
 					 
-					  }
-				  } while (Len > 0);
+						  }
+					  } while (Len > 0);
 
-				  return tmp_FilePath;
+					  return tmp_FilePath;
+				  }
 			}
 			catch (Exception e)
 			{
@@ -159,7 +163,7 @@ namespace HydraDownloader
 				request.Method = "POST";
             
 				// Create POST data and convert it to a byte array.
-				byte[] byteArray = Encoding.ASCII.GetBytes(postdata);
+				byte[] byteArray = Encoding.UTF8.GetBytes(postdata);
 
 				// Set the content length of the string being posted.
 				request.ContentLength = byteArray.Length;
@@ -225,9 +229,8 @@ namespace HydraDownloader
             // Set the content length of the string being posted.
             request.ContentLength = byteArray.Length;
 
-            Stream dataStream = request.GetRequestStream();
-
-
+            using (Stream dataStream = request.GetRequestStream())
+            {
                 // Write the data to the request stream.
                 dataStream.Write(byteArray, 0, byteArray.Length);
 
@@ -236,6 +239,7 @@ namespace HydraDownloader
 
                 LogRecord.LogRec(
                     string.Format("In WebRequestStartPostFile, starting send the data: {0}\n", Encoding.Default.GetString(byteArray)));
+            }
 
             LogRecord.LogRec("In WebRequestStartPostFile, starting get response from web.\n");
 

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace HydraDownloader.Tests
 {
-    // Answers the stand-in server never gives, handed to DownloadHandler.download_all in-process.
+    // Answers the stand-in server never gives, and an answer that cannot be moved, handed to DownloadHandler in-process.
     public class DownloadRulesTests
     {
         static bool DownloadAll(Sandbox sandbox, string answer)
@@ -48,6 +48,20 @@ namespace HydraDownloader.Tests
                 Assert.True(DownloadAll(sandbox, "{'phonedll':{'filelist':[" + entry + "]},'driver':{'filelist':[" + entry + "]}}"));
                 Assert.True(Globalization.bHasUpdate);
                 Assert.Empty(Directory.GetFileSystemEntries(sandbox.Root, "dl*"));
+            }
+        }
+
+        [Fact]
+        public void KeepsSyncStatusWhenTheAnswerCannotBeMoved()
+        {
+            using (Sandbox sandbox = new Sandbox())
+            {
+                Globalization.serverSyncStatusJson = sandbox.At("serverSyncStatus.json");
+                Globalization.SyncStatusJson = sandbox.At("SyncStatus.json");
+                File.WriteAllText(Globalization.SyncStatusJson, "{}");
+
+                Assert.False(new DownloadHandler().DoingResultJson());
+                Assert.Equal("{}", File.ReadAllText(Globalization.SyncStatusJson));
             }
         }
     }

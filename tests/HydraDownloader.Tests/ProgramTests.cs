@@ -69,9 +69,12 @@ namespace HydraDownloader.Tests
         {
             using (Sandbox sandbox = new Sandbox())
             {
+                // without APSTHOME, FDAutoUpdate.ini is written beside the exe
+                sandbox.SetsApsthome = false;
                 sandbox.Run("clientfile=" + sandbox.At("status.json"), Sandbox.Caller);
                 Assert.Contains("[HydraCompanySetting] started with: -reportonly", sandbox.Output);
                 Assert.DoesNotContain("call hydra companysetting exception", sandbox.Output);
+                Assert.Contains("status=0", File.ReadAllText(sandbox.At("program/FDAutoUpdate.ini")));
             }
         }
     }

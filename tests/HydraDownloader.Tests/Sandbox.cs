@@ -18,6 +18,7 @@ namespace HydraDownloader.Tests
         public readonly string Root = Path.Combine(Path.GetTempPath(), "hydra" + Path.GetRandomFileName().Replace(".", ""));
         public string Output;
         public int ProcessId;
+        public bool SetsApsthome = true;
         private Process server;
 
         public Sandbox(params string[] programFiles)
@@ -108,7 +109,11 @@ namespace HydraDownloader.Tests
             info.RedirectStandardError = true;
             info.WorkingDirectory = At("program");
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
-            info.EnvironmentVariables["APSTHOME"] = Root;
+            info.EnvironmentVariables.Remove("APSTHOME");
+            if (SetsApsthome)
+            {
+                info.EnvironmentVariables["APSTHOME"] = Root;
+            }
             using (Process process = Process.Start(info))
             {
                 ProcessId = process.Id;
