@@ -1,41 +1,433 @@
 using System;
-using System.Diagnostics;
+using System.Linq;
+using System.Configuration.Install;
+using System.Collections;//hashtable
+using System.Diagnostics;//diagnostics for debugger & logger & trace
+using System.Reflection;//used for get the version of the executable
+using System.Threading;
 using System.IO;
+using System.Management;
 
 namespace HydraDownloader
 {
-    partial class Program
-    {
-        public static void ExtraDLL()
+	partial class Program
+	{
+		static bool checkParameter(string[] args)
+		{
+			InstallContext parms = new InstallContext(null, args);
+
+			if (parms.Parameters.ContainsKey("help") || parms.Parameters.Count == 0)
+			{
+				usage();
+				return false;
+			}
+
+			//1:debug
+			if (parms.Parameters.ContainsKey("debug"))
+			{
+				Console.WriteLine("Wait for debugger, press any key to continue...");
+				Console.ReadKey();
+			}
+
+			//2:log file
+			if (parms.Parameters.ContainsKey("log"))
+			{
+				string logfilepath = parms.Parameters["log"];
+
+				// Remove the default tracelistener(OutputDebugString).
+				if (0 == string.Compare("OutputDebugString", logfilepath, true))
+				{
+					// we use outputdebugstring by default. so, do nothing here.
+				}
+				// Console is a special log file,
+				else if (0 == string.Compare("printf", logfilepath, true))
+				{
+					Trace.Listeners.Add(new ConsoleTraceListener());
+				}
+				else
+				{
+					try
+					{
+						//delete the logfile if the size of which is larger than 50MB 
+						if (File.Exists(logfilepath))
+						{
+							FileInfo fi = new System.IO.FileInfo(logfilepath);
+							long size = fi.Length;
+							if (size > 52428800)
+							{
+								File.Delete(logfilepath);
+							}
+						}
+						
+						StreamWriter streamWriter = new StreamWriter(logfilepath, true);
+						Globalization.logfile = new TextWriterTraceListener(streamWriter);
+						Trace.Listeners.Add(Globalization.logfile);
+					}
+					catch (Exception)
+					{
+
+					}
+				}
+			
+
+			}
+            if (parms.Parameters.ContainsKey("clientFile"))
+            {
+                string downClientFile = parms.Parameters["clientFile"];
+                Globalization.ClientStatus = downClientFile;
+                
+				LogRecord.LogRec(getVersionAndTime("Start"));
+
+            }
+            else
+            {
+                LogRecord.LogRec("Must input correct clientStatus file full path");
+				usage();
+				return false;
+			}
+
+
+
+
+			//4:parentProcess= process who launches this program, this process should has exited when program starts running
+			int nppid;
+			if (parms.Parameters.ContainsKey("ppid"))
+			{
+				nppid = int.Parse(parms.Parameters["ppid"]);
+				Globalization.parentProcess = Process.GetProcessById(nppid);
+			}
+			else
+			{
+				//get the id of parent id
+				ObjectQuery query = new ObjectQuery(
+				string.Format("Select ProcessId, ParentProcessId from Win32_Process Where ProcessId={0}",
+						Process.GetCurrentProcess().Id));
+				ManagementObjectSearcher search = new ManagementObjectSearcher(query);
+				ManagementObjectCollection info = search.Get();
+
+				foreach (ManagementObject mo in info)
+				{
+					LogRecord.LogRec(string.Format("Process ID={0}, Parent ID={1}", mo["ProcessId"], mo["ParentProcessId"]));
+					nppid = int.Parse(mo["ParentProcessId"].ToString());
+					Globalization.parentProcess = Process.GetProcessById(nppid);
+				}
+			}
+
+			//5 downloadTo=file folder to store download file
+			if (parms.Parameters.ContainsKey("downloadTo"))
+			{
+				string dld = parms.Parameters["downloadTo"];
+				Globalization.CurrentDownloadDirectoy = dld;
+			}
+			else
+			{
+				LogRecord.LogRec("HydraDownloader use default DownloadTemp folder");
+			}
+
+            //6 serverconfig=server config file path
+            if (parms.Parameters.ContainsKey("serverconfig"))
+            {
+                string server = parms.Parameters["serverconfig"];
+                Globalization.Serverconfig = server;
+            }
+            else
+            {		
+                LogRecord.LogRec("HydraDownloader use default serverconfig.ini");
+            }
+
+			if (parms.Parameters.ContainsKey("url"))
+			{
+				Globalization.url = parms.Parameters["url"];
+
+			}
+			return true;
+		}
+
+		static void monitorParentProcess(Object obj)
+		{
+			//wait for parent process exit.
+			try
+			{
+				Process parentProcess = (Process)obj;
+				while (!parentProcess.HasExited)
+				{
+					Thread.Sleep(200);
+				}
+				writeResultINI(Globalization.DownLoadFail);
+				logFileClose("parent process exit");
+				System.Environment.Exit(2);
+			}
+			catch (Exception)
+			{
+				
+			}
+		}
+		static void Main(string[] args)
+		{
+		
+			bool bUpdateSuccess = false;
+			try
+			{
+				//This line is written for exception purpose 
+				AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
+
+				if (!checkParameter(args))
+				{
+					System.Environment.Exit(Globalization.FUNCTION_ERROR);
+				}
+				Process parentProcess = Globalization.parentProcess;
+
+				Thread checkparentthread = new System.Threading.Thread(new ParameterizedThreadStart(monitorParentProcess));
+				checkparentthread.Start(parentProcess);
+                
+                if (!File.Exists(Globalization.JsondllPath))
+                {
+                    ExtraDLL();
+                }
+
+				if (!string.IsNullOrEmpty(Globalization.url))
+				{
+					bUpdateSuccess = Download(Globalization.url);
+				}
+                else
+                {
+                    if (File.Exists(Globalization.Serverconfig))
+                    {
+						string checkinServer = string.Empty;
+                        LogRecord.LogRec("Find the serverconfig.ini within " + Globalization.Serverconfig);
+
+                        IniFile MyIni = new IniFile(Globalization.Serverconfig);
+			
+						checkinServer = MyIni.IniReadValue(Globalization.InI_Section, Globalization.InI_key1);
+
+                        bUpdateSuccess = Download(checkinServer);
+
+                    }
+                    else
+                    {
+                        LogRecord.LogRec("Can't find the serverconfig.ini within " + Globalization.Serverconfig);
+                        bUpdateSuccess = true;
+                    }
+					
+                }
+                
+                //call hydra company setting anyway, register or not.
+                callhydraSetting();
+				if (bUpdateSuccess)
+				{
+
+					writeResultINI(Globalization.DownLoadFail);
+					logFileClose("End with download fail");
+					System.Environment.Exit(Globalization.FUNCTION_ERROR);
+				}
+				else
+				{
+					if (Globalization.bHasUpdate)
+					{
+						writeResultINI("12");
+						logFileClose("End with success");
+						System.Environment.Exit(Globalization.Update_Success);
+					}
+					else
+					{
+						writeResultINI("100");
+						logFileClose("End with No update");
+						System.Environment.Exit(Globalization.Update_NoUpdate);
+					}
+				
+				}
+
+
+			}
+			catch (Exception e)
+			{
+				writeResultINI(Globalization.DownLoadFail);
+
+                LogRecord.LogRec(e.ToString());
+				logFileClose("End with Exception");
+				System.Environment.Exit(Globalization.FUNCTION_ERROR);
+			}
+			
+
+		}
+        private static void callhydraSetting()
         {
             try
             {
-                //获取HydraDownloader.exe所在的目录
-                string exePath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-
-                //添加DLL文件夹
-                exePath = Path.Combine(exePath, "Newtonsoft.Json.dll");
-
-                byte[] array = Resource1.Newtonsoft_Json;
-
-                FileStream fs = new FileStream(exePath, FileMode.CreateNew);
-
-                BinaryWriter bw = new BinaryWriter(fs);
-
-                bw.Write(array, 0, array.Length);
-                
-                fs.Close();
-
-                bw.Close();
-
-
+                string __strPC_dir = Path.Combine(Globalization.currentPath, "HydraCompanySetting.exe");
+                Process proc = new Process();
+                proc.StartInfo.FileName = __strPC_dir;
+                proc.StartInfo.CreateNoWindow = true;
+                proc.StartInfo.Arguments = "-reportonly";
+                proc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                proc.Start();
+                proc.WaitForExit();
             }
             catch (Exception e)
             {
-               LogRecord.LogRec("ExtraDLL failed with " + e);
+                LogRecord.LogRec("call hydra companysetting exception "+e.ToString());
+            }
+            
+        }
+		private static void writeResultINI(string result)
+		{
+			try
+			{
+				IniFile MyIni = new IniFile(Globalization.updateIni);
+				MyIni.IniWriteValue("config", "status", result);
+			}
+			catch (Exception e)
+			{
+
+				LogRecord.LogRec(string.Format("write result  {0} fail {1}", result,e));
+				
+			}
+
+		}
+		private static void logFileClose(string strTemp)
+		{
+			LogRecord.LogRec(getVersionAndTime(strTemp));
+			LogRecord.LogRec("***********************************************************************************************\n");
+			if (Globalization.logfile != null)
+			{
+				Globalization.logfile.Flush();
+				Globalization.logfile.Close();
+			}
+		}
+
+
+
+		private static bool Download(string checkinServer)
+		{
+		
+			bool nExitCode = false;
+			try
+			{
+				
+				if (!String.IsNullOrEmpty(checkinServer))
+				{
+					LogRecord.LogRec("Get download list from " + checkinServer);
+					Checkin CheckIn = new Checkin();
+					String SERVER_RESPONSE_JSON = CheckIn.CheckInExecution(checkinServer);
+					if (String.IsNullOrEmpty(SERVER_RESPONSE_JSON))
+					{
+					
+						LogRecord.LogRec("Server did not respond.");
+						throw new Exception("Server did not respond");
+
+					}
+				
+					LogRecord.LogRec("Get server response successfully");
+					//delete serverSyncStatus.json if already existed
+					if (File.Exists(Globalization.serverSyncStatusJson))
+					{
+						File.Delete(Globalization.serverSyncStatusJson);
+						LogRecord.LogRec("delete old serverSyncStatus.json");
+					}
+					//再create新文件
+					using (StreamWriter outputFile = new StreamWriter(Globalization.serverSyncStatusJson))
+					{
+
+						outputFile.WriteLine(SERVER_RESPONSE_JSON);
+						LogRecord.LogRec("save new serverSyncStatus.json");
+					}
+					AnalysingJsoncs AnalyseJson = new AnalysingJsoncs();
+					Newtonsoft.Json.Linq.JObject Download_dictionary = AnalyseJson.ParseJson(Globalization.serverSyncStatusJson);
+					if (!Directory.Exists(Globalization.CurrentDownloadDirectoy))
+					{
+						LogRecord.LogRec("directory is not exist"+ Globalization.CurrentDownloadDirectoy);
+						Directory.CreateDirectory(Globalization.CurrentDownloadDirectoy);
+					}
+					DownloadHandler DownloadFile = new DownloadHandler();
+
+					//if anything downloaded fail, return false
+					bool nDownload_result = DownloadFile.download_all(Download_dictionary);
+					if (!nDownload_result)
+					{
+						nExitCode = true;
+
+					}
+					//else, do nothing and leave the as-is content in result files.
+					if (!nExitCode)
+					{
+						if (Globalization.bHasUpdate)
+                        {
+                            bool bJson = DownloadFile.DoingResultJson();
+                            if (!bJson)
+                            {
+                                nExitCode = true;
+                            }
+                            else
+                            {
+                                LogRecord.LogRec("All files are downloaded successfully");
+                            }
+
+						}
+                        else
+                        {
+                            LogRecord.LogRec("There is no update");
+                        }
+					}
+						
+					
+				}
+				else
+				{
+						LogRecord.LogRec("Can't find checkin server");
+						nExitCode = true;
+				}
+			}
+			catch (Exception e)
+			{
+				nExitCode = true;
+				LogRecord.LogRec("Exception happen when download function "+e.ToString());
+			}
+			return nExitCode;
+		}
+		
+
+
+		private static string getVersionAndTime(string str)
+		{
+			string resultstr=string.Empty;
+			string version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+			DateTime st = DateTime.Now;
+			resultstr = string.Format("{0} on {1} version is: {2}", str, st.ToString("yyyy/MM/dd  HH:mm:ss"), version);
+
+			return resultstr;
+		}
+		private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
+        {
+            try
+            {
+                writeResultINI(Globalization.DownLoadFail);
+                Trace.WriteLine("Unknown Exception happen\n");
+            }
+            catch (Exception)
+            {
             }
 
+            logFileClose("End with Unknown Exception");
+            Environment.Exit(10000);
+			
         }
 
-    }
+		#region manuls
+		private static void usage()
+		{
+			Console.WriteLine("HydraDownloader.exe:");
+			Console.WriteLine("-[debug]");
+			Console.WriteLine("-[help], show help information");
+			Console.WriteLine("-[log]=<\"file full path\">, re-direct log to the target.");
+            Console.WriteLine("-clientFile=<\"file full path\">,clientStatus.json full path");
+			Console.WriteLine("-[downloadTo]=<\"folder full path\">,specify downloadTemp folder");
+			Console.WriteLine("-[ppid]=<processid>, caller process id");
+			Console.WriteLine("-[serverconfig]=<\"file full path\">, the full path of config.ini");
+			Console.WriteLine("-[url]=<check in server url>, check in server url");
+
+		}
+		#endregion
+	}
+
+
 }
