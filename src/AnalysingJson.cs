@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 namespace HydraDownloader
 {
     //This page is aimed to analyse the json file which server feedback
-    class AnalysingJsoncs
+    class AnalysingJson
     {
         public JObject ParseJson(string FilePath)
         {

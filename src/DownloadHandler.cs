@@ -13,7 +13,7 @@ namespace HydraDownloader
 	{
 		HTTPDownload DownloadImp = new HTTPDownload();
 		FileHandle FileHandler = new FileHandle();
-		AnalysingJsoncs AnalyseJson = new AnalysingJsoncs();
+		AnalysingJson AnalyseJson = new AnalysingJson();
 		
 		public bool download_all(JObject Download_dictionary)
 		{

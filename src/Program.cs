@@ -331,7 +331,7 @@ namespace HydraDownloader
 						outputFile.WriteLine(SERVER_RESPONSE_JSON);
 						LogRecord.LogRec("save new serverSyncStatus.json");
 					}
-					AnalysingJsoncs AnalyseJson = new AnalysingJsoncs();
+					AnalysingJson AnalyseJson = new AnalysingJson();
 					Newtonsoft.Json.Linq.JObject Download_dictionary = AnalyseJson.ParseJson(Globalization.serverSyncStatusJson);
 					if (!Directory.Exists(Globalization.CurrentDownloadDirectoy))
 					{
