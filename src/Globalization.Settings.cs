@@ -79,14 +79,14 @@ namespace HydraDownloader
         public static string JsondllPath;
 
         /// <summary>
-        /// static string WebRequest_Catch
+        /// static string WebExceptionCatch
         /// get;
         /// set;
         /// USAGE:
         /// set: 
         /// get: 
         /// </summary>
-        private static string WebException;
+        private static string _WebExceptionCatch;
 
         /// <summary>
         /// static string _InI_Section
@@ -99,34 +99,34 @@ namespace HydraDownloader
         private static string _InI_Section;
 
         /// <summary>
-        /// static string _InI_key1
+        /// static string _InI_CheckinServer
         /// get;
         /// set;
         /// USAGE:
         /// set: 
         /// get: 
         /// </summary>
-        private static string _InI_key1;
+        private static string _InI_CheckinServer;
 
         /// <summary>
-        /// static string _InI_key2
+        /// static string _InI_DownloadServer
         /// get;
         /// set;
         /// USAGE:
         /// set: 
         /// get: 
         /// </summary>
-        private static string _InI_key2;
+        private static string _InI_DownloadServer;
 
         /// <summary>
-        /// static string _InI_key3
+        /// static string _InI_DownloadFileSize
         /// get;
         /// set;
         /// USAGE:
         /// set: 
         /// get: 
         /// </summary>
-        private static string _InI_key3;
+        private static string _InI_DownloadFileSize;
 
         /// <summary>
         /// static string ClientStatus
@@ -236,7 +236,7 @@ namespace HydraDownloader
         }
 
         /// <summary>
-        /// static string WebException
+        /// static string WebExceptionCatch
         /// get;
         /// set;
         /// USAGE:
@@ -245,8 +245,8 @@ namespace HydraDownloader
         /// </summary>
         public static string WebExceptionCatch
         {
-            get { return WebException; }
-            set { WebException = value; }
+            get { return _WebExceptionCatch; }
+            set { _WebExceptionCatch = value; }
         }
         /// <summary>
         /// static string InI_Section
@@ -262,43 +262,43 @@ namespace HydraDownloader
             set { _InI_Section = value; }
         }
         /// <summary>
-        /// static string InI_key1
+        /// static string InI_CheckinServer
         /// get;
         /// set;
         /// USAGE:
         /// set: 
         /// get: 
         /// </summary>
-        public static string InI_key1
+        public static string InI_CheckinServer
         {
-            get { return _InI_key1; }
-            set { _InI_key1 = value; }
+            get { return _InI_CheckinServer; }
+            set { _InI_CheckinServer = value; }
         }
         /// <summary>
-        /// static string InI_key2
+        /// static string InI_DownloadServer
         /// get;
         /// set;
         /// USAGE:
         /// set: 
         /// get: 
         /// </summary>
-        public static string InI_key2
+        public static string InI_DownloadServer
         {
-            get { return _InI_key2; }
-            set { _InI_key2 = value; }
+            get { return _InI_DownloadServer; }
+            set { _InI_DownloadServer = value; }
         }
         /// <summary>
-        /// static string InI_key3
+        /// static string InI_DownloadFileSize
         /// get;
         /// set;
         /// USAGE:
         /// set: 
         /// get: 
         /// </summary>
-        public static string InI_key3
+        public static string InI_DownloadFileSize
         {
-            get { return _InI_key3; }
-            set { _InI_key3 = value; }
+            get { return _InI_DownloadFileSize; }
+            set { _InI_DownloadFileSize = value; }
         }
         /// <summary>
         /// static string failedRecord
@@ -416,9 +416,9 @@ namespace HydraDownloader
             Serverconfig = Env_Current_Directory + "\\serverconfig.ini";
             JsondllPath = Env_Current_Directory + "\\Newtonsoft.Json.dll";
             InI_Section = @"information";
-            InI_key1 = @"Checkin_Server";
-            InI_key2 = @"Download_Server";
-            InI_key3 = @"Download_File_Size";
+            InI_CheckinServer = @"Checkin_Server";
+            InI_DownloadServer = @"Download_Server";
+            InI_DownloadFileSize = @"Download_File_Size";
             ClientStatus = Env_Current_Directory + "\\ClientStatus.json";
             failedRecord = Env_Current_Directory + "\\maintain_download.txt";
             frameworkVersionTemp = Env_Current_Directory + "\\version_temp.txt";

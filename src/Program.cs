@@ -165,7 +165,7 @@ namespace HydraDownloader
 		static void Main(string[] args)
 		{
 		
-			bool bUpdateSuccess = false;
+			bool bUpdateFailed = false;
 			try
 			{
 				//This line is written for exception purpose 
@@ -187,7 +187,7 @@ namespace HydraDownloader
 
 				if (!string.IsNullOrEmpty(Globalization.url))
 				{
-					bUpdateSuccess = Download(Globalization.url);
+					bUpdateFailed = Download(Globalization.url);
 				}
                 else
                 {
@@ -198,22 +198,22 @@ namespace HydraDownloader
 
                         IniFile MyIni = new IniFile(Globalization.Serverconfig);
 			
-						checkinServer = MyIni.IniReadValue(Globalization.InI_Section, Globalization.InI_key1);
+						checkinServer = MyIni.IniReadValue(Globalization.InI_Section, Globalization.InI_CheckinServer);
 
-                        bUpdateSuccess = Download(checkinServer);
+                        bUpdateFailed = Download(checkinServer);
 
                     }
                     else
                     {
                         LogRecord.LogRec("Can't find the serverconfig.ini within " + Globalization.Serverconfig);
-                        bUpdateSuccess = true;
+                        bUpdateFailed = true;
                     }
 					
                 }
                 
                 //call hydra company setting anyway, register or not.
                 callhydraSetting();
-				if (bUpdateSuccess)
+				if (bUpdateFailed)
 				{
 
 					writeResultINI(Globalization.DownLoadFail);
@@ -254,9 +254,9 @@ namespace HydraDownloader
         {
             try
             {
-                string __strPC_dir = Path.Combine(Globalization.currentPath, "HydraCompanySetting.exe");
+                string settingExePath = Path.Combine(Globalization.currentPath, "HydraCompanySetting.exe");
                 Process proc = new Process();
-                proc.StartInfo.FileName = __strPC_dir;
+                proc.StartInfo.FileName = settingExePath;
                 proc.StartInfo.CreateNoWindow = true;
                 proc.StartInfo.Arguments = "-reportonly";
                 proc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -300,7 +300,7 @@ namespace HydraDownloader
 		private static bool Download(string checkinServer)
 		{
 		
-			bool nExitCode = false;
+			bool bDownloadFailed = false;
 			try
 			{
 				
@@ -341,21 +341,21 @@ namespace HydraDownloader
 					DownloadHandler DownloadFile = new DownloadHandler();
 
 					//if anything downloaded fail, return false
-					bool nDownload_result = DownloadFile.download_all(Download_dictionary);
-					if (!nDownload_result)
+					bool bDownload_result = DownloadFile.download_all(Download_dictionary);
+					if (!bDownload_result)
 					{
-						nExitCode = true;
+						bDownloadFailed = true;
 
 					}
 					//else, do nothing and leave the as-is content in result files.
-					if (!nExitCode)
+					if (!bDownloadFailed)
 					{
 						if (Globalization.bHasUpdate)
                         {
                             bool bJson = DownloadFile.DoingResultJson();
                             if (!bJson)
                             {
-                                nExitCode = true;
+                                bDownloadFailed = true;
                             }
                             else
                             {
@@ -374,15 +374,15 @@ namespace HydraDownloader
 				else
 				{
 						LogRecord.LogRec("Can't find checkin server");
-						nExitCode = true;
+						bDownloadFailed = true;
 				}
 			}
 			catch (Exception e)
 			{
-				nExitCode = true;
+				bDownloadFailed = true;
 				LogRecord.LogRec("Exception happen when download function "+e.ToString());
 			}
-			return nExitCode;
+			return bDownloadFailed;
 		}
 		
 

@@ -32,7 +32,7 @@ namespace HydraDownloader
 	
 				string sResponsefromServer = string.Empty;
                 string postDataWithJson = string.Empty;
-                string username = string.Empty;
+                string pkgname = string.Empty;
                 string operatorid = string.Empty;
 				
 				
@@ -45,12 +45,12 @@ namespace HydraDownloader
 
 				request.Method = "POST";
 
-                string pkgname = FilePath.Remove(0, 2);
-                username = "\"pkgname\":" + JsonConvert.ToString(pkgname);
+                string packageName = FilePath.Remove(0, 2);
+                pkgname = "\"pkgname\":" + JsonConvert.ToString(packageName);
 				operatorid = "\"operatorid\":\"1\"";
 				
 				
-				postDataWithJson = "{" + username + "," + operatorid + "}";
+				postDataWithJson = "{" + pkgname + "," + operatorid + "}";
 
 				LogRecord.LogRec("In task_id_get:task_id_get, post data is " + postDataWithJson);
 
@@ -114,7 +114,7 @@ namespace HydraDownloader
 				  using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
 				  {
 
-					  string tmp_FilePath = String.Empty;
+					  string sResponsefromServer = String.Empty;
 
 					  // Get to the stream.
 					  Stream respStream = response.GetResponseStream();
@@ -135,12 +135,12 @@ namespace HydraDownloader
 						  strTest = Encoding.ASCII.GetString(RecvBytes, 0, Len);
 
 						  // Append the string to the end of the receiving queue.
-						  tmp_FilePath = tmp_FilePath + strTest;
+						  sResponsefromServer = sResponsefromServer + strTest;
 					 
 						  }
 					  } while (Len > 0);
 
-					  return tmp_FilePath;
+					  return sResponsefromServer;
 				  }
 			}
 			catch (Exception e)
