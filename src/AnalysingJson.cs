@@ -15,10 +15,7 @@ namespace HydraDownloader
             LogRecord.LogRec("ParseJson, starting process " + FilePath);
             string json = File.ReadAllText(FilePath, Encoding.UTF8);
 
-            dynamic jsonObject = JsonConvert.DeserializeObject(json);
-
-            JObject jsonObj = (JObject)jsonObject;
-            return jsonObj;
+            return (JObject)JsonConvert.DeserializeObject(json);
             }catch (Exception e)
             {
                 LogRecord.LogRec("JsonToDictionary failed with " + e);

@@ -13,7 +13,6 @@ namespace HydraDownloader
 	{
 		HTTPDownload DownloadImp = new HTTPDownload();
 		FileHandle FileHandler = new FileHandle();
-		AnalysingJson AnalyseJson = new AnalysingJson();
 		
 		public bool download_all(JObject Download_dictionary)
 		{
@@ -28,12 +27,9 @@ namespace HydraDownloader
 					return true;
 				}
 
-				String Server_download_address = String.Empty;
-				String File_name = String.Empty;
-				
 				LogRecord.LogRec("download_all, Starting download the file listed in the dictionary");
 
-				foreach (JToken item in Download_dictionary.SelectToken(""))
+				foreach (JToken item in Download_dictionary.Children())
 				{
 					JProperty Section_dictionary = item as JProperty;
 					
@@ -57,17 +53,14 @@ namespace HydraDownloader
 									Globalization.FileList filelist = JsonConvert.DeserializeObject<Globalization.FileList>(jsonitem.ToString());
 	
 									//check server respond first
-									String check_result = String.Empty;
-
-									check_result = Pre_examination_downloadFile(filelist, true);
+									String check_result = Pre_examination_downloadFile(filelist, true);
 
 
 									if (string.IsNullOrEmpty(check_result))
 									{
 
 										Uri CheckUri = new Uri(filelist.url);
-										String destinationFile = String.Empty;
-										destinationFile = (Section_dictionary.Name + "\\" + Path.GetFileName(CheckUri.LocalPath)).Replace("/", "\\");
+										String destinationFile = (Section_dictionary.Name + "\\" + Path.GetFileName(CheckUri.LocalPath)).Replace("/", "\\");
 
 										LogRecord.LogRec(
 												"download_all, Starting download the file within  : "
@@ -97,8 +90,7 @@ namespace HydraDownloader
 									//if packaged is disabled, no download
                                     if (Section_dictionary.Name.Equals("phonedll") || Section_dictionary.Name.Equals("driver"))
                                     {
-                                        bool disableResult = filelist.disabled;
-                                        if (disableResult)
+                                        if (filelist.disabled)
                                         {
                                             LogRecord.LogRec("The package is disable,we don't need to download " + filelist.readableid + "\n");
                                             continue;
@@ -112,9 +104,7 @@ namespace HydraDownloader
 												+ ", size " + filelist.size);
 
 									//check server respond first
-									String check_result = String.Empty;
-
-									check_result = Pre_examination_downloadFile(filelist, false);
+									String check_result = Pre_examination_downloadFile(filelist, false);
 
 
 									if (string.IsNullOrEmpty(check_result))
@@ -122,8 +112,7 @@ namespace HydraDownloader
 									
 
 										Uri CheckUri = new Uri(filelist.url);
-										String destinationFile = String.Empty;
-										destinationFile = (Section_dictionary.Name + "\\" + Path.GetFileName(CheckUri.LocalPath)).Replace("/", "\\");
+										String destinationFile = (Section_dictionary.Name + "\\" + Path.GetFileName(CheckUri.LocalPath)).Replace("/", "\\");
 
 										download_result = download_file(filelist.url, destinationFile, filelist.size, filelist.checksum);
 
@@ -133,7 +122,6 @@ namespace HydraDownloader
 											bResult = false;
 											
 										}
-										destinationFile = string.Empty;
 									}
 									else
 									{
@@ -179,13 +167,11 @@ namespace HydraDownloader
 		{
 			try
 			{
-				int Final_result = 0;
-                string DestinationFilePath = String.Empty;
-                DestinationFilePath = Path.Combine(Globalization.CurrentDownloadDirectoy + "\\"+ file);
+                string DestinationFilePath = Globalization.CurrentDownloadDirectoy + "\\"+ file;
 				
 				FileHandler.make_path_exist(DestinationFilePath, true);
 				
-				Final_result = DownloadImp.downloadFromHTTP(Server_download_address, DestinationFilePath, size, checksum);
+				int Final_result = DownloadImp.downloadFromHTTP(Server_download_address, DestinationFilePath, size, checksum);
 			
 
 				return Final_result;
@@ -203,8 +189,6 @@ namespace HydraDownloader
             bool bResult = true;
             try
             {
-                FileHandle FileHandler = new FileHandle();
-
                 bool moveStatus = FileHandler.FileMove(Globalization.serverSyncStatusJson, Globalization.SyncStatusJson);
                 if (!moveStatus)
                 {

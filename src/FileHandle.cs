@@ -109,8 +109,7 @@ namespace HydraDownloader
             string oldfilepath = SourcePath;
             string newfilepath = DestinationPath;
             string path2_forExistChecking;
-            int checking_point = 0;
-            checking_point = newfilepath.LastIndexOf(@"\");
+            int checking_point = newfilepath.LastIndexOf(@"\");
             path2_forExistChecking = newfilepath.Substring(0, Math.Max(checking_point, 0));
             LogRecord.LogRec("In FileHandle.FileCopy(), path2 dirctory is : " + path2_forExistChecking);
 
@@ -284,17 +283,11 @@ namespace HydraDownloader
             LogRecord.LogRec("In GetFileVersion, get version " + InputFile);
             try
             {
-                string FileVersion = string.Empty;
                 FileVersionInfo InfoResult = FileVersionInfo.GetVersionInfo(InputFile);
-                FileVersion = InfoResult.FileVersion;
+                string FileVersion = InfoResult.FileVersion;
                 //each part of a file version is 16 bits: keep them in order, one above the other
-                long x = ((long)InfoResult.FileMajorPart << 48) | ((long)InfoResult.FileMinorPart << 32) | ((long)InfoResult.FileBuildPart << 16) | (long)InfoResult.FilePrivatePart;
-                bool check_result = false;
-
-                check_result = !string.IsNullOrEmpty(FileVersion);
-
-
-                if (check_result)
+                long x = ((long)InfoResult.FileMajorPart << 48) | ((long)InfoResult.FileMinorPart << 32) | ((long)InfoResult.FileBuildPart << 16) | InfoResult.FilePrivatePart;
+                if (!string.IsNullOrEmpty(FileVersion))
                 {
                     LogRecord.LogRec("In GetFileVersion, get version successfully, version is "+ x);
                     return x;

@@ -89,7 +89,7 @@ namespace HydraDownloader
                     if (isSecurHttp)
                     {
                         string svcCredentials = profileACCount + ":" + profilePWD;
-                        svcCredentials = Convert.ToBase64String(ASCIIEncoding.Default.GetBytes(svcCredentials));
+                        svcCredentials = Convert.ToBase64String(Encoding.Default.GetBytes(svcCredentials));
                         request.Headers["Authorization"] = "Basic " + svcCredentials;
                     }
 

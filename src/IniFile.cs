@@ -40,9 +40,9 @@ namespace HydraDownloader
         /// <param name="Key">键</param>
         public string IniReadValue(string Section, string Key)
         {
-            LogRecord.LogRec(string.Format("In IniReadValue, read ini file stating, Section is {0}, key is {1}", Section.ToString(), Key.ToString()));
+            LogRecord.LogRec(string.Format("In IniReadValue, read ini file stating, Section is {0}, key is {1}", Section, Key));
 			StringBuilder temp = new StringBuilder(255);
-            int i = GetPrivateProfileString(Section, Key, "", temp, 255, this.path);
+            GetPrivateProfileString(Section, Key, "", temp, 255, this.path);
             LogRecord.LogRec("In IniReadValue, the value is " + temp.ToString());
             return temp.ToString();
         }

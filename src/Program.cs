@@ -73,8 +73,7 @@ namespace HydraDownloader
 			}
             if (parms.Parameters.ContainsKey("clientFile"))
             {
-                string downClientFile = parms.Parameters["clientFile"];
-                Globalization.ClientStatus = downClientFile;
+                Globalization.ClientStatus = parms.Parameters["clientFile"];
                 
 				LogRecord.LogRec(getVersionAndTime("Start"));
 
@@ -116,8 +115,7 @@ namespace HydraDownloader
 			//5 downloadTo=file folder to store download file
 			if (parms.Parameters.ContainsKey("downloadTo"))
 			{
-				string dld = parms.Parameters["downloadTo"];
-				Globalization.CurrentDownloadDirectoy = dld;
+				Globalization.CurrentDownloadDirectoy = parms.Parameters["downloadTo"];
 			}
 			else
 			{
@@ -127,8 +125,7 @@ namespace HydraDownloader
             //6 serverconfig=server config file path
             if (parms.Parameters.ContainsKey("serverconfig"))
             {
-                string server = parms.Parameters["serverconfig"];
-                Globalization.Serverconfig = server;
+                Globalization.Serverconfig = parms.Parameters["serverconfig"];
             }
             else
             {		
@@ -193,12 +190,11 @@ namespace HydraDownloader
                 {
                     if (File.Exists(Globalization.Serverconfig))
                     {
-						string checkinServer = string.Empty;
                         LogRecord.LogRec("Find the serverconfig.ini within " + Globalization.Serverconfig);
 
                         IniFile MyIni = new IniFile(Globalization.Serverconfig);
 			
-						checkinServer = MyIni.IniReadValue(Globalization.InI_Section, Globalization.InI_CheckinServer);
+						string checkinServer = MyIni.IniReadValue(Globalization.InI_Section, Globalization.InI_CheckinServer);
 
                         bUpdateFailed = Download(checkinServer);
 
@@ -389,12 +385,8 @@ namespace HydraDownloader
 
 		private static string getVersionAndTime(string str)
 		{
-			string resultstr=string.Empty;
 			string version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-			DateTime st = DateTime.Now;
-			resultstr = string.Format("{0} on {1} version is: {2}", str, st.ToString("yyyy/MM/dd  HH:mm:ss"), version);
-
-			return resultstr;
+			return string.Format("{0} on {1} version is: {2}", str, DateTime.Now.ToString("yyyy/MM/dd  HH:mm:ss"), version);
 		}
 		private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {

@@ -206,7 +206,7 @@ namespace HydraDownloader
             //for https, set the security protocol
             if (url.ToLower().StartsWith("https"))
             {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | (SecurityProtocolType)768 | (SecurityProtocolType)3072;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                
             }
 
@@ -274,10 +274,9 @@ namespace HydraDownloader
 					WebRequest request = WebRequest.Create(url);
 					request.Timeout = 10000;
 					request.Method = "GET";
-					Encoding MyEncoding = Encoding.GetEncoding("UTF-8");
 					using (WebResponse response = request.GetResponse())
 					{
-						using (StreamReader reader = new StreamReader(response.GetResponseStream(), MyEncoding))
+						using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
 						{
 							result = reader.ReadToEnd();
 						}
